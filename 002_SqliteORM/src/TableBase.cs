@@ -19,53 +19,67 @@ namespace SqliteORM
         /// <summary>
         /// Builds the metadata for this table
         /// </summary>
-        internal TableMeta Meta
+        internal virtual TableMeta Meta
         {
             // Each read repeats the reflection, so callers that need the metadata more than once
             // should keep the result.
             get
             {
-                var meta = new TableMeta();
-                GetTableName(meta);
-                CreateColumnList(meta);
-                return meta;
+                return MetaOf(GetType());
             }
         }
-        private void GetTableName(TableMeta meta)
+        internal static TableMeta MetaOf(Type type)
         {
-            var attrs = this.GetType().GetCustomAttributes(typeof(TableAttribute), true);
+            var meta = new TableMeta();
+            meta.Columns = new List<TableColumn>();
+            meta.Properties = new List<MemberInfo>();
+            GetTableName(type, meta);
+            CreateColumnList(type, meta, "");
+            return meta;
+        }
+        private static void GetTableName(Type type, TableMeta meta)
+        {
+            var attrs = type.GetCustomAttributes(typeof(TableAttribute), true);
             // attrs[0] assumes the type or a base carries a TableAttribute; without one this
             // throws. An empty Name falls back to the class name.
-            meta.TableName = string.IsNullOrEmpty(((TableAttribute)attrs[0]).Name) ? this.GetType().Name : ((TableAttribute)attrs[0]).Name;
+            meta.TableName = string.IsNullOrEmpty(((TableAttribute)attrs[0]).Name) ? type.Name : ((TableAttribute)attrs[0]).Name;
             // Counts '{' only, so a name like "Log_{0}_{1}" gives 2 placeholders.
             meta.TableParamCount = meta.TableName.Count(c => c == '{');
         }
-        private void CreateColumnList(TableMeta meta)
+        /// <summary>
+        /// Public fields and properties marked [Field]. A member whose class has [Field] members of
+        /// its own adds their columns, prefixed with its name; path leads to it from the row.
+        /// </summary>
+        private static void CreateColumnList(Type type, TableMeta meta, string prefix, params MemberInfo[] path)
         {
-            meta.Columns = new List<TableColumn>();
-            meta.Properties = new List<PropertyInfo>();
-
-            foreach (var prop in this.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            foreach (var prop in type.GetMembers(BindingFlags.Public | BindingFlags.Instance))
             {
                 var attrs = prop.GetCustomAttributes(typeof(FieldAttribute), true);
                 // A property marked more than once is skipped, as is one with no FieldAttribute.
                 if (attrs.Length == 1)
                 {
                     var attr = attrs[0] as FieldAttribute;
+                    var propertyType = TableColumn.TypeOf(prop);
+                    var members = path.Concat(new[] { prop }).ToArray();
                     meta.Properties.Add(prop);
-                    if (!Dialect.Column.IsSupported(prop.PropertyType))
-                    {
-                        throw new Exception(string.Concat("Type ", prop.PropertyType, " is not supported"));
-                    }
                     if (string.IsNullOrEmpty(attr.Name))
                     {
                         // Writes back to the attribute instance, so later reads of attr.Name see
                         // the property name.
                         attr.Name = prop.Name;
                     }
-                    var dbType = Dialect.Column.ToDbType(prop.PropertyType);
-                    var fieldDef = Dialect.Column.CreateFieldDefinition(prop.PropertyType, attr.PrimaryKey, attr.IsNullable, attr.Size);
-                    meta.Columns.Add(new TableColumn(attr.PrimaryKey, "[" + attr.Name + "]", dbType, fieldDef, "@" + attr.Name));
+                    if (!Dialect.Column.IsSupported(propertyType))
+                    {
+                        if (!propertyType.GetMembers(BindingFlags.Public | BindingFlags.Instance).Any(m => m.IsDefined(typeof(FieldAttribute), true)))
+                        {
+                            throw new Exception(string.Concat("Type ", propertyType, " is not supported"));
+                        }
+                        CreateColumnList(propertyType, meta, prefix + attr.Name + "_", members);
+                        continue;
+                    }
+                    var dbType = Dialect.Column.ToDbType(propertyType);
+                    var fieldDef = Dialect.Column.CreateFieldDefinition(propertyType, attr.PrimaryKey, attr.IsNullable, attr.Size);
+                    meta.Columns.Add(new TableColumn(attr.PrimaryKey, "[" + prefix + attr.Name + "]", dbType, fieldDef, "@" + prefix + attr.Name, members));
                 }
             }
         }
