@@ -75,7 +75,6 @@ namespace SqliteDAL
 
         private static void BigListRowSelect()
         {
-            Random r = new Random();
             using (TableAdapter<NumberTable> table = TableAdapter<NumberTable>.Open())
             {
                 Console.WriteLine("Writing 200 rows");
@@ -149,7 +148,7 @@ namespace SqliteDAL
             {
                 Console.WriteLine("Anonymous table. Read from 'SimpleTable'");
                 // This demo is never called from Main.
-                foreach (var row in ((TableAdapter<AnonmousTable>)table).Select())
+                foreach (var row in table.Select())
                 {
                     foreach (var f in table.Meta.Columns)
                         Console.Write(f.Name + " ='" + f.GetValue(row) + "' ");

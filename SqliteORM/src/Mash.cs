@@ -22,7 +22,7 @@ namespace SqliteORM
                 var types = new[] { typeof(T1), typeof(T2), typeof(T3) };
                 var metas = types.Select(MetaOf).ToArray();
                 var meta = new TableMeta { Columns = new List<TableColumn>() };
-                for (var i = 0; i < 3; i++)
+                for (var i = 0; i < types.Length; i++)
                 {
                     var alias = "t" + (i + 1);
                     var table = GetType().GetField("Table" + (i + 1));
